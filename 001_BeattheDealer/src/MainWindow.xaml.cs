@@ -1,6 +1,7 @@
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography;
@@ -428,7 +429,7 @@ namespace BeattheDealer
         // --- Database Connection ---
         private void ConnectDatabase()
         {
-            string connectionString = "Server=db.example;Database=app_users;Uid=app_user;Pwd=<password>;";
+            string connectionString = ConfigurationManager.ConnectionStrings["BeattheDealerDb"].ConnectionString;
             _conn = new MySqlConnection(connectionString);
             _conn.Open();
         }
@@ -646,6 +647,11 @@ namespace BeattheDealer
             }
 
             RefreshBalanceUI();
+        }
+
+        private void TopPlayers_Click(object sender, RoutedEventArgs e)
+        {
+            new LeaderboardWindow { Owner = this }.ShowDialog();
         }
 
         private void GetMoreCoins_Click(object sender, RoutedEventArgs e)
