@@ -27,6 +27,25 @@ CREATE TABLE IF NOT EXISTS players (
     beats_total INT NOT NULL DEFAULT 0
 );
 
+-- Blackjack 21 (002)
+CREATE TABLE IF NOT EXISTS bj21game_results (
+    user_id INT NOT NULL,
+    result VARCHAR(20) NOT NULL,
+    bet_amount INT NOT NULL,
+    player_score INT NOT NULL,
+    dealer_score INT NOT NULL,
+    created_at DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    FOREIGN KEY (user_id) REFERENCES users(id)
+);
+
+CREATE TABLE IF NOT EXISTS blackjack_stats (
+    user_id INT NOT NULL UNIQUE,
+    games_played INT NOT NULL DEFAULT 0,
+    games_won INT NOT NULL DEFAULT 0,
+    total_won DECIMAL(12,2) NOT NULL DEFAULT 0,
+    FOREIGN KEY (user_id) REFERENCES users(id)
+);
+
 -- The local account that the App.config files connect as.
 CREATE USER IF NOT EXISTS 'hive_app'@'localhost' IDENTIFIED BY 'hive_local';
 GRANT SELECT, INSERT, UPDATE ON hive.* TO 'hive_app'@'localhost';
