@@ -358,9 +358,8 @@ namespace BlackjackGame
                 if (CalculateScore(splitHand) > 21)
                 {
                     ShowResultMessage("SPLIT HAND BUST!", false);
-                    // A bust on the split hand only ends its turn. The dealer does not play until
-                    // Stand is pressed.
-                    playingSplitHand = false;
+                    // A bust on the split hand only ends its turn. Play stays on the split hand,
+                    // so the next Stand lets the dealer play.
                 }
             }
             else
@@ -506,14 +505,14 @@ namespace BlackjackGame
 
             int wins = 0, losses = 0, pushes = 0;
 
-            // The buckets are chosen by substring, so "wins (dealer bust)" counts as a win. Any
-            // text that has neither "wins" nor "loses" falls into pushes.
+            // The buckets are chosen by substring, so "wins (dealer bust)" counts as a win and
+            // "busts" as a loss; only "pushes" falls into pushes.
             if (mainResult.Contains("wins")) wins++;
-            else if (mainResult.Contains("loses")) losses++;
+            else if (mainResult.Contains("loses") || mainResult.Contains("busts")) losses++;
             else pushes++;
 
             if (splitResult.Contains("wins")) wins++;
-            else if (splitResult.Contains("loses")) losses++;
+            else if (splitResult.Contains("loses") || splitResult.Contains("busts")) losses++;
             else pushes++;
 
             string resultMessage = $"Main {mainResult}, Split {splitResult}";
@@ -531,9 +530,9 @@ namespace BlackjackGame
                 ShowResultMessage("PUSH!", true);
 
             // The net payout has already been applied above, so isSplitGame stops EndGame from
-            // moving the balance again. playerWins is false here, so a split round is always
-            // recorded as "DEALER WINS" and never counts as a win in the stats.
-            EndGame(false, false, true);
+            // moving the balance again. The net result decides what is recorded: above 0 a win,
+            // 0 a push.
+            EndGame(payout > 0, payout == 0, true);
         }
 
         private string EvaluateHandResult(int dealerScore, int playerScore)
