@@ -125,10 +125,10 @@ namespace BlackjackGame
                 PlayerHand.Add(new Card(card.CardSuit, card.CardValue, true));
             }
 
-            UpdateScores();
             gameInProgress = true;
             isSplit = false;
             playingSplitHand = false;
+            UpdateScores();
             SplitCards.Visibility = Visibility.Collapsed;
 
             ShowGameControls(true);
@@ -629,6 +629,7 @@ namespace BlackjackGame
         private void EndGame(bool playerWins, bool isPush = false, bool isSplitGame = false)
         {
             gameInProgress = false;
+            UpdateScores();
             ShowGameControls(false);
             StartButton.Visibility = Visibility.Visible;
             BetAmount.IsEnabled = true;
