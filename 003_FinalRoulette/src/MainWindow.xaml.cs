@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -133,7 +134,7 @@ namespace FinalRoulette
             {
                 try
                 {
-                    string connectionString = "Server=db.roulette.example;Database=roulette_users;Uid=roulette_app;Pwd=<db-password>;Pooling=true;MinPoolSize=2;MaxPoolSize=10;ConnectionTimeout=30;";
+                    string connectionString = ConfigurationManager.ConnectionStrings["RouletteDb"].ConnectionString;
                     _conn = new MySqlConnection(connectionString);
                     _conn.Open();
                     break;
