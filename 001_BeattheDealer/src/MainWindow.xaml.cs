@@ -221,9 +221,9 @@ namespace BeattheDealer
                 else
                     result = "Dealer wins!";
 
-                if (result == "You win!" || result == "Push!")
+                if (result == "You win!")
                     PlayerChips += CurrentBet;
-                else
+                else if (result != "Push!")
                     PlayerChips = Math.Max(0, PlayerChips - CurrentBet);
 
                 OnStatsUpdated?.Invoke(result == "You win!", CurrentBet);
