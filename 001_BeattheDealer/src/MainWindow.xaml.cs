@@ -394,7 +394,7 @@ namespace BeattheDealer
             else
             {
                 Properties.Settings.Default.SavedUsername = "Username";
-                Properties.Settings.Default.SavedPassword = "Password";
+                Properties.Settings.Default.SavedPassword = "";
                 Properties.Settings.Default.Save();
             }
         }
