@@ -319,8 +319,8 @@ namespace BlackjackGame
         }
 
         /// <summary>
-        /// Each call starts a new 2.5 s timer. A timer left over from an earlier message can hide a
-        /// newer one early.
+        /// Each call starts a new 2.5 s timer. A timer hides the display only while its own message
+        /// is still shown, so one left over from an earlier message does not hide a newer one.
         /// </summary>
         private void ShowResultMessage(string message, bool isWin)
         {
@@ -340,7 +340,8 @@ namespace BlackjackGame
             var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2.5) };
             timer.Tick += (s, args) =>
             {
-                ResultDisplay.Visibility = Visibility.Collapsed;
+                if (ResultText.Text == message)
+                    ResultDisplay.Visibility = Visibility.Collapsed;
                 timer.Stop();
             };
             timer.Start();
@@ -419,9 +420,8 @@ namespace BlackjackGame
                 UpdateScores();
             }
 
-            // The dealer draws on 16 or less and also on a soft 17. HasSoft17 counts every ace as
-            // 11, so it is true only when the total is exactly 17 with all aces at 11. For
-            // example, A+6 draws, and 10+7 stands.
+            // The dealer draws on 16 or less and also on a soft 17, a 17 with one ace counted as
+            // 11. For example, A+6 and A+A+5 draw, and 10+7 and A+6+10 stand.
             while (CalculateScore(dealerHand) < 17 || (CalculateScore(dealerHand) == 17 && HasSoft17(dealerHand)))
             {
                 dealerHand.Add(deck.DrawCard(false));
@@ -444,7 +444,8 @@ namespace BlackjackGame
         }
 
         /// <summary>
-        /// Unlike CalculateScore, this ignores IsFaceUp and never lowers an ace to 1.
+        /// Unlike CalculateScore, this ignores IsFaceUp. Every ace is first counted as 1, and the
+        /// hand is soft 17 when one of them raised to 11 makes 17.
         /// </summary>
         private bool HasSoft17(List<Card> hand)
         {
@@ -455,7 +456,7 @@ namespace BlackjackGame
                 if (card.CardValue == Card.Value.Ace)
                 {
                     aces++;
-                    total += 11;
+                    total += 1;
                 }
                 else if (card.CardValue >= Card.Value.Jack)
                 {
@@ -466,7 +467,7 @@ namespace BlackjackGame
                     total += (int)card.CardValue;
                 }
             }
-            return total == 17 && aces > 0;
+            return total + 10 == 17 && aces > 0;
         }
 
         private void EvaluateSingleHand(int dealerScore, int playerScore)
@@ -567,6 +568,13 @@ namespace BlackjackGame
         {
             if (isLoggedIn)
             {
+                // A round in progress needs its user to settle, so it is finished before logging out.
+                if (gameInProgress)
+                {
+                    ShowResultMessage("Finish the round first!", false);
+                    return;
+                }
+
                 // Logging out keeps the game area visible. StartButton_Click then refuses to start
                 // a game until the user logs in again.
                 isLoggedIn = false;
@@ -671,8 +679,8 @@ namespace BlackjackGame
             }
 
             // While the player is still acting on the main hand, only the dealer's face-up cards
-            // are totalled and shown with "+ ?". In every other state the full CalculateScore
-            // total is shown.
+            // are totalled, with "+ ?" while a card is face down. In every other state the full
+            // CalculateScore total is shown.
             if (gameInProgress && !playingSplitHand)
             {
                 int visibleScore = 0;
@@ -680,9 +688,9 @@ namespace BlackjackGame
 
                 foreach (var card in dealerHand)
                 {
+                    hasHiddenCard |= !card.IsFaceUp;
                     if (card.IsFaceUp)
                     {
-                        hasHiddenCard = true;
                         if (card.CardValue == Card.Value.Ace)
                             visibleScore += 11;
                         else if (card.CardValue >= Card.Value.Jack)
@@ -700,7 +708,7 @@ namespace BlackjackGame
                     visibleAces--;
                 }
 
-                DealerScore.Text = hasHiddenCard ? $"Score: {visibleScore} + ?" : "Score: ?";
+                DealerScore.Text = hasHiddenCard ? $"Score: {visibleScore} + ?" : $"Score: {visibleScore}";
             }
             else
             {
