@@ -17,6 +17,8 @@ using System.Collections.ObjectModel;
 using Roulette.Properties;
 using System.Windows.Controls.Primitives;
 using System.Diagnostics;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace FinalRoulette
 {
@@ -122,14 +124,35 @@ namespace FinalRoulette
             if (!string.IsNullOrEmpty(Roulette.Properties.Settings.Default.SavedUsername))
             {
                 LoginUsernameBox.Text = Roulette.Properties.Settings.Default.SavedUsername;
-                LoginPasswordBox.Password = Roulette.Properties.Settings.Default.SavedPassword;
+                LoginPasswordBox.Password = UnprotectSetting(Roulette.Properties.Settings.Default.SavedPassword);
                 RememberMeToggle.IsChecked = true;
+            }
+        }
+
+        private static string ProtectSetting(string value)
+        {
+            byte[] data = ProtectedData.Protect(Encoding.UTF8.GetBytes(value ?? string.Empty), null, DataProtectionScope.CurrentUser);
+            return Convert.ToBase64String(data);
+        }
+
+        private static string UnprotectSetting(string value)
+        {
+            if (string.IsNullOrEmpty(value)) return value;
+            try
+            {
+                byte[] data = ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser);
+                return Encoding.UTF8.GetString(data);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
+            {
+                return value;
             }
         }
 
         private void ConnectDatabase()
         {
             int retries = 3;
+            _conn?.Dispose();
             while (retries > 0)
             {
                 try
@@ -204,7 +227,7 @@ namespace FinalRoulette
                 if (RememberMeToggle.IsChecked == true)
                 {
                     Roulette.Properties.Settings.Default.SavedUsername = username;
-                    Roulette.Properties.Settings.Default.SavedPassword = password;
+                    Roulette.Properties.Settings.Default.SavedPassword = ProtectSetting(password);
                 }
                 else
                 {
@@ -262,6 +285,8 @@ namespace FinalRoulette
 
         private void LogoutButton_Click(object sender, RoutedEventArgs e)
         {
+            if (isSpinning) return;
+
             isLoggedIn = false;
             _currentUser = null;
             hiveCoinBalance = 0;
@@ -363,7 +388,6 @@ namespace FinalRoulette
             if (spinIteration >= TotalSpinIterations && currentSpinPosition == winningNumber)
             {
                 spinTimer.Stop();
-                isSpinning = false;
                 ShowWinningNumber();
             }
         }
@@ -490,7 +514,7 @@ namespace FinalRoulette
                               redNumbers.Contains(lastNumber.Value) ? Brushes.DarkRed : Brushes.DimGray
             };
             history.Add(item);
-            if (history.Count > FinalSpinInterval) history.RemoveAt(0);
+            if (history.Count > MaxHistoryItems) history.RemoveAt(0);
 
             StatusText.Text = $"Landed on: {lastNumber}";
             LastResultText.Text = $"Last number: {lastNumber}";
@@ -502,6 +526,7 @@ namespace FinalRoulette
             timer.Tick += (s, e) =>
             {
                 timer.Stop();
+                isSpinning = false;
                 ClearHighlight(winningNumber);
                 CalculatePayouts();
                 SetUIEnabled(true);
