@@ -23,12 +23,12 @@ namespace BeattheDealer
 
         private void LoadLeaderboardData()
         {
+            // Create database connection
+            DatabaseConnection db = new DatabaseConnection();
             try
             {
                 Debug.WriteLine("=== LEADERBOARD DEBUG START ===");
 
-                // Create database connection
-                DatabaseConnection db = new DatabaseConnection();
                 db.OpenConnection();
                 Debug.WriteLine("Database connection opened");
 
@@ -111,8 +111,8 @@ namespace BeattheDealer
 
                 Debug.WriteLine($"Total records processed: {recordCount}");
 
-                // On an exception these two calls are skipped, so the reader and connection stay
-                // open.
+                // On an exception these two calls are skipped; the finally below still closes the
+                // connection, and the reader with it.
                 reader.Close();
                 db.CloseConnection();
                 Debug.WriteLine("Database connection closed");
@@ -125,6 +125,10 @@ namespace BeattheDealer
 
                 MessageBox.Show($"Error loading leaderboard data: {ex.Message}", "Database Error",
                                MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                db.CloseConnection();
             }
         }
     }

@@ -153,7 +153,7 @@ namespace BeattheDealer
             public List<Card> PlayerCards { get; private set; } = new List<Card>();
             public List<Card> DealerCardsRevealed { get; private set; } = new List<Card>();
 
-            public int PlayerChips { get; private set; } = 1000;
+            public double PlayerChips { get; private set; } = 1000;
             public int CurrentBet { get; private set; } = 100;
             public string LastResult { get; private set; } = "";
 
@@ -233,7 +233,7 @@ namespace BeattheDealer
 
             public void SetPlayerChips(double amount)
             {
-                PlayerChips = (int)Math.Round(amount);
+                PlayerChips = amount;
             }
 
             private List<Card> GenerateShuffledDeck()
@@ -512,7 +512,11 @@ namespace BeattheDealer
             if (_conn.State != System.Data.ConnectionState.Open)
             {
                 try { _conn.Open(); }
-                catch (Exception) { return; }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Error updating balance: " + ex.Message, "DB Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
             }
 
             const string query = "UPDATE users SET balance = @b WHERE id = @id";
