@@ -59,7 +59,7 @@ namespace FinalRoulette
 
         private List<HistoryItem> history = new List<HistoryItem>();
         private int currentSpinPosition = 0;
-        private int winningNumber = 0;
+        private int winningPosition = 0;
         private int spinIteration = 0;
 
         public class HistoryItem
@@ -385,7 +385,7 @@ namespace FinalRoulette
             HighlightNumber(currentSpinPosition);
 
             spinIteration++;
-            if (spinIteration >= TotalSpinIterations && currentSpinPosition == winningNumber)
+            if (spinIteration >= TotalSpinIterations && currentSpinPosition == winningPosition)
             {
                 spinTimer.Stop();
                 ShowWinningNumber();
@@ -475,11 +475,11 @@ namespace FinalRoulette
             spinSound.Position = TimeSpan.Zero;
             spinSound.Play();
 
-            int winningNumberValue = random.Next(0, 37);
-            winningNumber = Array.IndexOf(wheelNumbers, winningNumberValue);
-            if (winningNumber == -1) winningNumber = 0;
+            int winningNumber = random.Next(0, 37);
+            winningPosition = Array.IndexOf(wheelNumbers, winningNumber);
+            if (winningPosition == -1) winningPosition = 0;
 
-            currentSpinPosition = (winningNumber - 15 + wheelNumbers.Length) % wheelNumbers.Length;
+            currentSpinPosition = (winningPosition - 15 + wheelNumbers.Length) % wheelNumbers.Length;
 
             spinIteration = 0;
 
@@ -503,7 +503,7 @@ namespace FinalRoulette
 
         private void ShowWinningNumber()
         {
-            lastNumber = wheelNumbers[winningNumber];
+            lastNumber = wheelNumbers[winningPosition];
 
             HistoryItem item = new HistoryItem
             {
@@ -527,7 +527,7 @@ namespace FinalRoulette
             {
                 timer.Stop();
                 isSpinning = false;
-                ClearHighlight(winningNumber);
+                ClearHighlight(winningPosition);
                 CalculatePayouts();
                 SetUIEnabled(true);
             };
