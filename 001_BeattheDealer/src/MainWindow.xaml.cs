@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using static BeattheDealer.MainWindow;
 
 namespace BeattheDealer
 {
@@ -315,9 +314,9 @@ namespace BeattheDealer
             {
                 string name = reader.GetString("username");
                 double won = reader.GetDouble("total_won");
-                int gwon = reader.GetInt32("games_won");
+                int gamesWon = reader.GetInt32("games_won");
                 int played = reader.GetInt32("games_played");
-                int winRate = played > 0 ? (int)((double)gwon / played * 100) : 0;
+                int winRate = played > 0 ? (int)((double)gamesWon / played * 100) : 0;
 
                 entries.Add(new LeaderboardEntry
                 {
@@ -411,7 +410,7 @@ namespace BeattheDealer
 
             var hashedPassword = reader.GetString("password");
 
-            // ✅ Compare the typed password with the hashed one from MySQL
+            // Compare the typed password with the hashed one from MySQL
             bool passwordMatches = BCrypt.Net.BCrypt.Verify(password, hashedPassword);
 
             if (!passwordMatches)
@@ -464,10 +463,10 @@ namespace BeattheDealer
                     // Auto-reveal after 3 cards
                     gameManager.IsRoundActive = false;
 
-                    // ✅ Evaluate first to set PlayerTotal and DealerTotal
-                    string result = gameManager.Evaluate();
+                    // Evaluate first to set PlayerTotal and DealerTotal
+                    gameManager.Evaluate();
 
-                    // ✅ Then refresh the UI
+                    // Then refresh the UI
                     RefreshUI(true);
 
                     UpdateUserBalanceInDB();
