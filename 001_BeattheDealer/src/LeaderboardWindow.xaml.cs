@@ -87,21 +87,21 @@ namespace BeattheDealer
                         UserLabel3.Content = username;
                         ScoreLabel3.Content = formattedAmount;
                         BeatsLabel3.Content = beatsTotal.ToString();
-                        Debug.WriteLine($"Record {recordCount}: Set in row 2 label 3");
+                        Debug.WriteLine($"Record {recordCount}: Set in row 3 labels");
                     }
                     else if (recordCount == 4)
                     {
                         UserLabel4.Content = username;
                         ScoreLabel4.Content = formattedAmount;
                         BeatsLabel4.Content = beatsTotal.ToString();
-                        Debug.WriteLine($"Record {recordCount}: Set in row 2 label 4");
+                        Debug.WriteLine($"Record {recordCount}: Set in row 4 labels");
                     }
                     else if (recordCount == 5)
                     {
                         UserLabel5.Content = username;
                         ScoreLabel5.Content = formattedAmount;
                         BeatsLabel5.Content = beatsTotal.ToString();
-                        Debug.WriteLine($"Record {recordCount}: Set in row 2 label 5");
+                        Debug.WriteLine($"Record {recordCount}: Set in row 5 labels");
                     }
 
                     // The query already limits to five rows; this break keeps the loop from
