@@ -516,8 +516,6 @@ namespace BlackjackGame
             else if (splitResult.Contains("loses") || splitResult.Contains("busts")) losses++;
             else pushes++;
 
-            string resultMessage = $"Main {mainResult}, Split {splitResult}";
-
             // Each hand moves the balance by one base bet. One win and one loss gives (1 - 1) *
             // 100 = 0; two wins on a bet of 100 give +200.
             int payout = (wins - losses) * currentBet;
