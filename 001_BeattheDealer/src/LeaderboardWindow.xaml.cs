@@ -111,10 +111,9 @@ namespace BeattheDealer
 
                 Debug.WriteLine($"Total records processed: {recordCount}");
 
-                // On an exception these two calls are skipped; the finally below still closes the
-                // connection, and the reader with it.
+                // On an exception this call is skipped; the finally below closes the connection
+                // either way, and the reader with it.
                 reader.Close();
-                db.CloseConnection();
                 Debug.WriteLine("Database connection closed");
                 Debug.WriteLine("=== LEADERBOARD DEBUG END ===");
             }
